@@ -649,11 +649,11 @@ public class IslandGenerator : MonoBehaviour {
         if (menu.IsObeliskPresent(island_id)) {
             // Mirrors the player start through the island centre, so the obelisk search begins on
             // the far side.
-            Vector3 center = new Vector3(size * 0.5f, 0, size * 0.5f);
+            Vector3 middle = new Vector3(size * 0.5f, 0, size * 0.5f);
             Vector3 playerPos = new Vector3(unsortedCells[idxUnsorted].GetGroundPos().x, 0, unsortedCells[idxUnsorted].GetGroundPos().z);
-            playerPos -= center;
+            playerPos -= middle;
             playerPos *= -1f;
-            playerPos += center;
+            playerPos += middle;
             Cell c = ScanForEmptyCellNearby(0, 9999, playerPos, 256, false);
             if (c != null) {
                 SetCell(c, Cell.eType.Obelisk, true);
@@ -1067,7 +1067,6 @@ public class IslandGenerator : MonoBehaviour {
             weight = Mathf.Min(1f, c.energy);
             weightGlow = Mathf.Max(c.energy-1, 0f);
         } else if (c.type == Cell.eType.Player) {
-            c.occupier.transform.position = pos;
             weight = 1f;
         } else {
             if (c.energy < 1f) {

@@ -306,6 +306,12 @@ public class MenuManager : MonoBehaviour {
 
         menuStack = new List<eState>();
         InitUISize();
+
+        music = GetComponent<MusicManager>();
+        fx = GetComponent<FxManager>();
+        campaign = GetComponent<CampaignManager>();
+        balance = GetComponent<Balance>();
+        playerPicker = player.GetComponentInChildren<PlayerPicker>();
     }
 
     private void Start() {

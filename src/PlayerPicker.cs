@@ -477,7 +477,7 @@ public class PlayerPicker : MonoBehaviour {
                         if(annwnFPC != null) {
                             // The camera is only pulled softly toward the target when there is a
                             // clear line of sight.
-                            if( menu.isle.TestLineOfSight(transform.position, tgtCell) != Line.eSightTestResult.Clear) {
+                            if( menu.isle.TestLineOfSight(transform.position, tgtCell) != IslandGenerator.eLOS.Clear) {
                                 gentleDrain = false;
                             }
 

@@ -1,0 +1,5 @@
+public enum eSkill {
+    Feed,
+    Drain,
+    Capacity
+}
