@@ -222,8 +222,7 @@ namespace UnityEngine {
             quit = false;
             loading = true;
             Time.Reset();
-            Input.EndFrame();
-            Input.lastMouse = false;
+            Input.Reset();
         }
         public static void EndLoad() {
             loading = false;

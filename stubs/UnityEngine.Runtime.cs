@@ -75,6 +75,12 @@ namespace UnityEngine {
             lastMouse = k >= KeyCode.Mouse0;
         }
         public static void Release(KeyCode k) { held.Remove(k); }
+        internal static void Reset() {
+            held.Clear();
+            mousePosition = Vector3.zero;
+            lastMouse = false;
+            EndFrame();
+        }
         internal static void EndFrame() {
             down.Clear();
             mouseScrollDelta = Vector2.zero;

@@ -1,0 +1,55 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class IslandTests {
+    static string Snapshot(IslandGenerator isle) =>
+        string.Join(",", isle.cells.Select(c => (int)c.type + ":" + c.energy + ":" + c.GetGroundPos().y));
+
+    [Fact]
+    public void ASeedBuildsTerrainCellsAndEveryInhabitant() {
+        Game g = new Game();
+        g.Click("New Game");
+        g.Wait(1f);
+        IslandGenerator isle = g.isle;
+        foreach (Island island in g.menu.campaign.islandList.Where(i => i.obelisk >= 0 || i.difficulty > 0.8f)) {
+            isle.Generate(island);
+            MeshCollider mc = isle.GetComponent<MeshCollider>();
+            Assert.Equal(64 * 64 * 6, mc.sharedMesh.triangles.Length);
+            Texture2D tex = (Texture2D)isle.GetComponent<MeshRenderer>().material.mainTexture;
+            Assert.Equal(64, tex.width);
+            Cell start = g.PlayerCell;
+            Assert.True(start.flat);
+            Assert.True(Physics.Raycast(isle.GetGroundPosPure(start) + Vector3.up * 10f, Vector3.down, out RaycastHit hit, 20f));
+            Assert.Equal(isle.transform, hit.transform);
+            float peak = isle.cells.Where(c => c.flat).Max(c => c.GetGroundPos().y);
+            Assert.Equal(peak, g.Watchman.GetGroundPos().y);
+            Assert.Equal(island.difficulty + (island.seed % 10) * 0.01f > isle.HunterThreshold, isle.cells.Any(c => c.type == Cell.eType.Hunter));
+            Assert.Contains(isle.cells, c => c.type == Cell.eType.Tree);
+            Assert.Contains(isle.cells, c => c.type == Cell.eType.Totem);
+            Assert.Equal(island.obelisk >= 0, isle.cells.Any(c => c.type == Cell.eType.Obelisk));
+            Assert.All(isle.cells.Where(c => c.type > Cell.eType.Player), c => Assert.True(c.occupier.activeInHierarchy));
+        }
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TheSameSeedGivesTheSameIsland() {
+        Game g = new Game();
+        g.isle.Generate(-1, 1234, 0.2f);
+        string first = Snapshot(g.isle);
+        g.isle.Generate(-1, 99, 0.95f);
+        Assert.NotEqual(first, Snapshot(g.isle));
+        g.isle.Generate(-1, 1234, 0.2f);
+        Assert.Equal(first, Snapshot(g.isle));
+    }
+
+    [Fact]
+    public void StackHeightGrowsAboveThreeEnergyInShrinkingSteps() {
+        Game g = new Game();
+        Assert.Equal(0f, g.isle.GetTotemStackHeight(2.9f));
+        Assert.Equal(0.15f, g.isle.GetTotemStackHeight(3.5f), 4);
+        Assert.Equal(0.3f, g.isle.GetTotemStackHeight(4f), 4);
+        Assert.Equal(0.3f + 0.285f + 0.5f * 0.27075f, g.isle.GetTotemStackHeight(5.5f), 4);
+    }
+}
