@@ -32,17 +32,13 @@ public class Scratch2 {
     readonly ITestOutputHelper o;
     public Scratch2(ITestOutputHelper o) { this.o = o; }
     [Fact]
-    public void Drain() {
+    public void W() {
         Game g = new Game();
         g.Play();
-        Cell c = g.AimAtEmptyCell();
-        g.isle.SetCell(c, Cell.eType.Tree, true);
-        o.WriteLine($"aim {g.Aim(c, g.isle.GetGroundPosPure(c))} type {c.type} e {c.energy} pe {g.picker.GetEnergy()} state {g.menu.GetState()}");
-        Cell from = g.PlayerCell;
-        Vector3 skull = c.occupier.GetComponentInChildren<BoxCollider>().bounds.center;
-        g.s.controller.LookAt(skull);
-        for (int i = 0; i < 80; i++) { Input.Press(KeyCode.Mouse0); g.Wait(1/60f);
-          if (i % 10 == 0) o.WriteLine($"tgt {(g.picker.GetTargetCell() == c)} {g.picker.GetTargetCell()?.type} c {c.type} from {from.type} fwd {g.picker.transform.forward} skull {skull} head {g.picker.transform.position}"); }
-        foreach (var l in g.log.TakeLast(5)) o.WriteLine(l);
+        g.save.tutorialStage = g.menu.tutorials.Length;
+        var wm = g.Watchman.occupier.GetComponent<Watchman>();
+        var f = typeof(Watchman).GetField("state", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance);
+        for (int i = 0; i < 10; i++) { g.Wait(0.1f); o.WriteLine($"{f.GetValue(wm)} {wm.transform.rotation.eulerAngles} {wm.enabled} {wm.gameObject.activeInHierarchy} pe {g.picker.GetEnergy()} intut {g.menu.IsInTutorial()}"); }
+        foreach (var e in Engine.exceptions) o.WriteLine(e.ToString());
     }
 }
