@@ -74,3 +74,74 @@ public class PlayTests {
         Assert.Empty(Engine.exceptions);
     }
 }
+
+public class ObeliskAndHudTests {
+    static Cell ObeliskInView(Game g) {
+        Cell c = g.AimAtEmptyCell();
+        g.isle.SetCell(c, Cell.eType.Obelisk, true);
+        Assert.True(g.Aim(c, g.isle.GetGroundPosPure(c)));
+        return c;
+    }
+
+    [Fact]
+    public void AnObeliskShowsItsMemoryAndKeepsTheKindOrHarshChoice() {
+        Game g = new Game();
+        g.Play();
+        Cell c = ObeliskInView(g);
+        TextMesh text = g.menu.messageTemplate.GetComponent<TextMesh>();
+        string id = SaveGame.GetLoreId(g.save.storyid, 0);
+        Assert.Equal(StringTable.Get(id) + "\n" + StringTable.Get(id + "_P") + "\n" + StringTable.Get(id + "_N"), text.text);
+        g.Hold(KeyCode.Mouse0, 1.5f);
+        Assert.Equal(Cell.eType.Null, c.type);
+        Assert.Equal(StringTable.Get(id + "_PP"), text.text);
+        Assert.Equal(g.menu.GetActiveIsland() + 1, g.save.storyfragments[g.save.storyid, 0]);
+        g.Wait(4f);
+        Assert.Equal("", text.text);
+
+        g = new Game();
+        g.Play();
+        c = ObeliskInView(g);
+        g.Hold(KeyCode.Mouse1, 1.5f);
+        Assert.Equal(Cell.eType.Null, c.type);
+        Assert.Equal(StringTable.Get(id + "_NN"), g.menu.messageTemplate.GetComponent<TextMesh>().text);
+        Assert.Equal(-(g.menu.GetActiveIsland() + 1), g.save.storyfragments[g.save.storyid, 0]);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TutorialMessagesAdvanceOnTimeAndOnTheActionsTheyAsk() {
+        Game g = new Game();
+        g.Play();
+        g.Wait(1.5f);
+        Assert.True(g.Shows(g.menu.tutorials[0].str));
+        g.Wait(6f);
+        Assert.Equal(1, g.save.tutorialStage);
+        g.save.tutorialStage = (int)TutorialMessage.eTip.LMB;
+        g.Wait(1.5f);
+        Assert.True(g.Shows(g.menu.tutorials[(int)TutorialMessage.eTip.LMB].str));
+        g.Wait(6f);
+        Assert.Equal((int)TutorialMessage.eTip.LMB, g.save.tutorialStage);
+        g.AimAtEmptyCell();
+        g.Hold(KeyCode.Mouse0, 0.3f);
+        g.Wait(1.5f);
+        Assert.Equal((int)TutorialMessage.eTip.RMB, g.save.tutorialStage);
+    }
+
+    [Fact]
+    public void HudShowsEnergyPipsAndTheTimerOnTimeTrials() {
+        Game g = new Game();
+        g.Play();
+        g.Wait(7f);
+        float e = g.picker.GetEnergy();
+        Assert.Equal((int)e, g.Drawn("energy"));
+        Assert.Equal(25 - (int)e, g.Drawn("energyEmpty"));
+        Assert.DoesNotContain(g.Texts, t => t.StartsWith("00:00:"));
+        Rect first = GUI.drawn.First(d => d.texture == "energy").rect;
+        g.menu.FlashEnergy(Color.red);
+        g.Wait(0.1f);
+        Assert.NotEqual(first.x, GUI.drawn.First(d => d.texture == "energy").rect.x);
+        g.menu.campaign.SetInProgress(false);
+        g.Wait(0.1f);
+        Assert.Contains(g.Texts, t => t.StartsWith("00:00:"));
+    }
+}
