@@ -25,7 +25,6 @@ namespace UnityEngine {
             floats = new Dictionary<string, float>(source.floats);
         }
         public void SetFloat(string property, float value) { floats[property] = value; }
-        public float GetFloat(string property) => floats.TryGetValue(property, out float v) ? v : 0f;
     }
 
     public class MeshRenderer : Component {
@@ -58,7 +57,6 @@ namespace UnityEngine {
             pixels = new Color[width * height];
         }
         public void SetPixel(int x, int y, Color c) { pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
     }
     public class RenderTexture : Texture {
@@ -122,7 +120,7 @@ namespace UnityEngine {
         public struct MainModule {
             readonly ParticleSystem system;
             internal MainModule(ParticleSystem s) { system = s; }
-            public int maxParticles { get => system.maxParticles; set => system.maxParticles = value; }
+            public int maxParticles => system.maxParticles;
         }
         // Stand-in settings: particles leave the system's origin along its local forward axis.
         public int maxParticles = 100;
@@ -135,7 +133,6 @@ namespace UnityEngine {
 
         public MainModule main => new MainModule(this);
         public bool isPlaying => emitting || particles.Count > 0;
-        public int particleCount => particles.Count;
         public void Play() { emitting = true; }
         public void Stop(bool withChildren, ParticleSystemStopBehavior behavior) { emitting = false; }
         public int GetParticles(Particle[] into) {

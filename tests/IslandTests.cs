@@ -30,6 +30,13 @@ public class IslandTests {
             Assert.Equal(island.obelisk >= 0, isle.cells.Any(c => c.type == Cell.eType.Obelisk));
             Assert.All(isle.cells.Where(c => c.type > Cell.eType.Player), c => Assert.True(c.occupier.activeInHierarchy));
         }
+        // the title's island, and time-trial islands at low and high difficulty
+        foreach ((int seed, float difficulty) in new[] { (-1, 1f), (727200, 0.1f), (747200, 0.9f), (1014000, 1f) }) {
+            isle.Generate(-1, seed, difficulty, -1, seed < 0);
+            Assert.Single(isle.cells, c => c.type == Cell.eType.Player);
+            Assert.Single(isle.cells, c => c.type == Cell.eType.Watchman);
+            Assert.Contains(isle.cells, c => c.type == Cell.eType.Totem);
+        }
         Assert.Empty(Engine.exceptions);
     }
 

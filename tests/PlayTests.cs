@@ -8,15 +8,43 @@ public class PlayTests {
         Game g = new Game();
         g.Play();
         Cell c = g.AimAtEmptyCell();
+        Vector3 centre = g.isle.GetGroundPosPure(c);
+        Assert.True(g.Aim(c, centre + new Vector3(0.4f, 0f, 0.4f)));
         float before = g.picker.GetEnergy();
-        g.Hold(KeyCode.Mouse0, 0.8f);
+        float offCentre = Vector3.Angle(g.picker.transform.forward, centre - g.picker.transform.position);
+        Input.Press(KeyCode.Mouse0);
+        g.Wait(0.8f);
         Assert.Equal(Cell.eType.Sapling, c.type);
         Assert.True(c.energy > 0.5f);
         Assert.Equal(before - c.energy, g.picker.GetEnergy(), 1);
+        // the surge streams from the player to the cell, and the magnet pulls the view onto it
+        Assert.Contains(Engine.objects, o => o.name == "energySurge(Clone)" && o.GetComponent<ParticleSystem>().isPlaying);
+        Assert.True(Vector3.Angle(g.picker.transform.forward, centre - g.picker.transform.position) < offCentre * 0.5f);
+        Input.Release(KeyCode.Mouse0);
+        g.Wait(0.1f);
+        Assert.DoesNotContain(Engine.objects, o => o.name == "energySurge(Clone)");
         Assert.Contains(Engine.objects, o => o.name == "fxThresholdRipple(Clone)" && o.activeInHierarchy);
         g.Hold(KeyCode.Mouse0, 1.5f);
         Assert.Equal(Cell.eType.Totem, c.type);
         Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TheMouseTurnsTheRigAndTheHead() {
+        Game g = new Game();
+        g.Play();
+        Vector3 forward = g.picker.transform.forward;
+        Input.mouseDelta = new Vector2(10f, 0f);
+        g.Wait(1f / 60f);
+        Assert.Equal(10f * 0.8f * 2f, Vector3.Angle(forward, g.picker.transform.forward), 1);
+        float pitch = g.picker.transform.forward.y;
+        Input.mouseDelta = new Vector2(0f, 5f);
+        g.Wait(1f / 60f);
+        Assert.True(g.picker.transform.forward.y > pitch);
+        g.save.invertY = true;
+        Input.mouseDelta = new Vector2(0f, 5f);
+        g.Wait(1f / 60f);
+        Assert.Equal(pitch, g.picker.transform.forward.y, 3);
     }
 
     [Fact]

@@ -25,7 +25,12 @@ public class WorldTests {
         w.rotation = Quaternion.LookRotation(new Vector3(d.x, 0f, d.z));
         float[] energies = g.isle.cells.Select(c => c.energy).ToArray();
         float playerEnergy = g.picker.GetEnergy();
-        g.Wait(2f);
+        bool surge = false;
+        for (int i = 0; i < 20; i++) {
+            g.Wait(0.1f);
+            surge |= Engine.objects.Any(o => o.name == "energySurge(Clone)");
+        }
+        Assert.True(surge);
         Assert.True(target.energy < 3f || g.picker.GetEnergy() < playerEnergy - 0.5f);
         Assert.Contains(Enumerable.Range(0, energies.Length), i => energies[i] == 0f && g.isle.cells[i].energy > 0f);
         Assert.Empty(Engine.exceptions);
