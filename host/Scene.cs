@@ -127,11 +127,6 @@ public class Scene {
         isle.fxThresholdRipple = ripple;
         isle.rockStepCurve = Linear();
 
-        GameObject cursor = new GameObject("cursor");
-        GameObject cursorFaceOn = new GameObject("cursorFaceOn");
-        GameObject squareHighlight = new GameObject("squareHighlight");
-        squareHighlight.AddComponent<Ripple>().stretch = true;
-
         // Player rig
         s.player = isle.player = new GameObject("Player");
         s.player.tag = "Player";
@@ -147,9 +142,10 @@ public class Scene {
         picker.vfxDrain = Child(head, "vfxDrain", Vector3.zero).AddComponent<ParticleSystem>();
         picker.isle = isle;
         picker.annwnFPC = s.controller;
-        picker.cursor = cursor;
-        picker.cursorFaceOn = cursorFaceOn;
-        picker.squareHighlight = squareHighlight;
+        picker.cursor = Child(head, "cursor", Vector3.zero);
+        picker.cursorFaceOn = Child(head, "cursorFaceOn", Vector3.zero);
+        picker.squareHighlight = Child(head, "squareHighlight", Vector3.zero);
+        picker.squareHighlight.AddComponent<Ripple>().stretch = true;
         picker.sfxSoulTransfer = Clip("soul_transfer", 1f);
         picker.sfxSoulCharge = Clip("soul_charge", 1f);
         picker.sfxDrainStart = Clip("drain_start", 0.5f);

@@ -22,10 +22,6 @@ public class Hint3D : MonoBehaviour {
         shownFor = 0f;
     }
 
-    public bool IsShown() {
-        return shownFor >= 0f;
-    }
-
     void Update() {
         if (shownFor < 0f) {
             return;

@@ -255,7 +255,6 @@ namespace UnityEngine {
             return root;
         }
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs) {
-            bool wasLoading = loading;
             GameObject dst = new GameObject(src.name) { tag = src.tag, layer = src.layer, self = src.self };
             map[src] = dst;
             map[src.transform] = dst.transform;
