@@ -16,6 +16,8 @@ public class WorldTests {
             turned += Quaternion.Angle(before, w.rotation);
         }
         Assert.True(turned > 20f);
+        // it half saw something at the start, and summoned a hound next to it
+        Assert.Contains(g.isle.cells, c => c.type == Cell.eType.Hound);
 
         Transform eye = w.Find("eye");
         Cell target = g.isle.cells.Where(c => c.flat && c.type == Cell.eType.Null)
