@@ -557,7 +557,7 @@ public class IslandGenerator : MonoBehaviour {
         tex.filterMode = FilterMode.Point;
         mr.material.mainTexture = tex;
         
-        // Orders the flat cells by Cell's own comparison, which is not shown. The player start and
+        // Orders the flat cells by Cell's own comparison, lowest ground first. The player start and
         // the plant picks both depend on that order.
         unsortedCells.Sort();
 
