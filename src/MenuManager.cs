@@ -1438,7 +1438,7 @@ public class MenuManager : MonoBehaviour {
                     QueueState(eState.PausedOptions);
                 }
                 if (GUIMenuEntry(StringTable.Get("MENU_EXIT"), ref y)) {
-                    QueueState(eState.Map, -1);
+                    QueueState(campaign.IsInProgress() ? eState.Map : eState.TimeTrialMain, -1);
                 }
 
                 // tutorial

@@ -121,6 +121,15 @@ public class MenuTests {
         g.Wait(15f);
         Assert.Equal(MenuManager.eState.TimeTrialMain, g.menu.GetState());
         Assert.True(g.save.GetCompletionStatus(0.75f, seed));
+
+        // a time trial paused and left goes back to the time-trial screen
+        g.Click("Play");
+        g.Wait(5f);
+        g.Press(KeyCode.Escape);
+        g.Click("Exit");
+        g.Wait(0.5f);
+        Assert.Equal(MenuManager.eState.TimeTrialMain, g.menu.GetState());
+        Assert.Empty(Engine.exceptions);
     }
 
     [Fact]
