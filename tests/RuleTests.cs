@@ -118,10 +118,12 @@ public class RuleTests {
     }
 
     [Fact]
-    public void BackReturnsDownTheMenuStack() {
+    public void KeysMoveThroughTheMenuAndBackReturnsDownTheStack() {
         Game g = new Game();
-        g.Click("Options");
+        g.Press(KeyCode.DownArrow);
+        g.Press(KeyCode.Return);
         g.Wait(0.5f);
+        Assert.Equal(MenuManager.eState.Options, g.menu.GetState());
         g.Press(KeyCode.Backspace);
         g.Wait(0.5f);
         Assert.Equal(MenuManager.eState.Title, g.menu.GetState());
