@@ -35,7 +35,7 @@ public static class Program {
         Frames(FrameTime);
     }
 
-    public static string Screen_(Scene scene) {
+    public static string ScreenText(Scene scene) {
         var lines = new List<string> { "state: " + scene.menu.GetState() };
         var textures = new SortedDictionary<string, int>();
         foreach (GUI.Drawn d in GUI.drawn) {
@@ -72,7 +72,7 @@ public static class Program {
                     Frames(float.Parse(w[1]));
                     break;
                 case "screen":
-                    Console.WriteLine(Screen_(scene));
+                    Console.WriteLine(ScreenText(scene));
                     break;
                 case "click":
                     if (!Click(string.Join(" ", w.Skip(1)))) {

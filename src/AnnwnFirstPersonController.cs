@@ -31,19 +31,29 @@ public class AnnwnFirstPersonController : MonoBehaviour {
         pitch -= CrossPlatformInputManager.GetAxis("Mouse Y") * sens * (save.invertY ? -1f : 1f);
 
         if (magnetPull) {
-            Vector3 d = magnetTarget - head.position;
+            float targetYaw, targetPitch;
+            AnglesTo(magnetTarget, out targetYaw, out targetPitch);
             float t = Mathf.Clamp01(save.magnetStrength * magnetSpeed * Time.deltaTime);
-            yaw += AngleTo(yaw, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg) * t;
-            pitch += AngleTo(pitch, -Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg) * t;
+            yaw += AngleTo(yaw, targetYaw) * t;
+            pitch += AngleTo(pitch, targetPitch) * t;
         }
-
-        pitch = Mathf.Clamp(pitch, -pitchLimit, pitchLimit);
-        transform.rotation = Quaternion.Euler(0f, yaw, 0f);
-        head.localRotation = Quaternion.Euler(pitch, 0f, 0f);
+        Apply();
     }
 
     static float AngleTo(float from, float to) {
         return ((to - from) % 360f + 540f) % 360f - 180f;
+    }
+
+    void AnglesTo(Vector3 target, out float targetYaw, out float targetPitch) {
+        Vector3 d = target - head.position;
+        targetYaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
+        targetPitch = -Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
+    }
+
+    void Apply() {
+        pitch = Mathf.Clamp(pitch, -pitchLimit, pitchLimit);
+        transform.rotation = Quaternion.Euler(0f, yaw, 0f);
+        head.localRotation = Quaternion.Euler(pitch, 0f, 0f);
     }
 
     public void SetMagnetTarget(Vector3 target, Vector3 hit, bool pull) {
@@ -56,10 +66,7 @@ public class AnnwnFirstPersonController : MonoBehaviour {
     }
 
     public void LookAt(Vector3 target) {
-        Vector3 d = target - head.position;
-        yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
-        pitch = Mathf.Clamp(-Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg, -pitchLimit, pitchLimit);
-        transform.rotation = Quaternion.Euler(0f, yaw, 0f);
-        head.localRotation = Quaternion.Euler(pitch, 0f, 0f);
+        AnglesTo(target, out yaw, out pitch);
+        Apply();
     }
 }

@@ -10,6 +10,7 @@ using System.IO;
 public static class StringTable {
     static List<LocTriplet> entries;
     static string[] cultures;
+    static string[] cultureNames;
 
     static string Folder() {
         return Path.Combine(AppContext.BaseDirectory, "strings");
@@ -20,8 +21,16 @@ public static class StringTable {
             string[] files = Directory.GetFiles(Folder(), "*.txt");
             Array.Sort(files, StringComparer.Ordinal);
             cultures = new string[files.Length];
+            cultureNames = new string[files.Length];
             for (int i = 0; i < files.Length; i++) {
                 cultures[i] = Path.GetFileNameWithoutExtension(files[i]);
+                cultureNames[i] = cultures[i];
+                foreach (string line in File.ReadLines(files[i])) {
+                    if (line.StartsWith("LANGUAGE_NAME=")) {
+                        cultureNames[i] = line.Substring("LANGUAGE_NAME=".Length);
+                        break;
+                    }
+                }
             }
         }
         return cultures.Length;
@@ -33,12 +42,8 @@ public static class StringTable {
     }
 
     public static string GetCultureName(int i) {
-        foreach (string line in File.ReadLines(Path.Combine(Folder(), GetCultureCode(i) + ".txt"))) {
-            if (line.StartsWith("LANGUAGE_NAME=")) {
-                return line.Substring("LANGUAGE_NAME=".Length);
-            }
-        }
-        return GetCultureCode(i);
+        GetSupportedCultures();
+        return cultureNames[i];
     }
 
     /// <summary>

@@ -25,13 +25,13 @@ namespace UnityEngine {
 
         public static void Destroy(Object o) { if (o) Engine.destroyQueue.Add(o); }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
-            GameObject go = Engine.Clone(original is Component c ? c.gameObject : (GameObject)(Object)original, parent, true, position, rotation);
-            return original is Component oc ? (T)(Object)go.GetComponent(oc.GetType()) : (T)(Object)go;
-        }
-        public static T Instantiate<T>(T original) where T : Object {
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
+            Copy(original, parent, true, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object =>
+            Copy(original, null, false, Vector3.zero, Quaternion.identity);
+        static T Copy<T>(T original, Transform parent, bool place, Vector3 position, Quaternion rotation) where T : Object {
             GameObject src = original is Component c ? c.gameObject : (GameObject)(Object)original;
-            GameObject go = Engine.Clone(src, null, false, Vector3.zero, Quaternion.identity);
+            GameObject go = Engine.Clone(src, parent, place, position, rotation);
             return original is Component oc ? (T)(Object)go.GetComponent(oc.GetType()) : (T)(Object)go;
         }
     }
