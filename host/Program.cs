@@ -1,6 +1,6 @@
 // The host: plays the engine's part. It builds the scene, runs frames of 1/60 s and reads one
 // command a line from standard input until the game quits or the input ends:
-//   wait SECONDS | screen | click TEXT | press KEY | hold KEY SECONDS | look DX DY | scroll N
+//   wait SECONDS | screen | click TEXT | press KEY... | hold KEY SECONDS | look DX DY | scroll N
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,17 +21,21 @@ public static class Program {
         foreach (GUI.Drawn d in GUI.drawn) {
             if (d.kind == "button" && d.text != null && d.text.Trim() == text) {
                 Input.mousePosition = new Vector3(d.rect.x + d.rect.width * 0.5f, Screen.height - (d.rect.y + d.rect.height * 0.5f), 0f);
-                Hold(KeyCode.Mouse0, 0f);
+                Hold(0f, KeyCode.Mouse0);
                 return true;
             }
         }
         return false;
     }
 
-    public static void Hold(KeyCode key, float seconds) {
-        Input.Press(key);
-        Frames(seconds);
-        Input.Release(key);
+    // Presses the keys in their order, a frame apart as fingers do a chord, holds the last for
+    // the time and releases them all together.
+    public static void Hold(float seconds, params KeyCode[] keys) {
+        for (int i = 0; i < keys.Length; i++) {
+            Input.Press(keys[i]);
+            Frames(i < keys.Length - 1 ? FrameTime : seconds);
+        }
+        Array.ForEach(keys, Input.Release);
         Frames(FrameTime);
     }
 
@@ -80,10 +84,10 @@ public static class Program {
                     }
                     break;
                 case "press":
-                    Hold(Enum.Parse<KeyCode>(w[1]), 0f);
+                    Hold(0f, w.Skip(1).Select(Enum.Parse<KeyCode>).ToArray());
                     break;
                 case "hold":
-                    Hold(Enum.Parse<KeyCode>(w[1]), float.Parse(w[2]));
+                    Hold(float.Parse(w[2]), Enum.Parse<KeyCode>(w[1]));
                     break;
                 case "look":
                     Input.mouseDelta = new Vector2(float.Parse(w[1]), float.Parse(w[2]));

@@ -27,8 +27,8 @@ public class Game {
 
     public void Wait(float seconds) { Program.Frames(seconds); }
     public bool Click(string text) => Program.Click(text);
-    public void Press(KeyCode k) { Program.Hold(k, 0f); }
-    public void Hold(KeyCode k, float seconds) { Program.Hold(k, seconds); }
+    public void Press(params KeyCode[] k) { Program.Hold(0f, k); }
+    public void Hold(KeyCode k, float seconds) { Program.Hold(seconds, k); }
     public bool Shows(string text) => GUI.drawn.Any(d => d.text == text);
     public IEnumerable<string> Texts => GUI.drawn.Where(d => d.text != null).Select(d => d.text);
     public int Drawn(string texture) => GUI.drawn.Count(d => d.texture == texture);

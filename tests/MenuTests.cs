@@ -200,13 +200,7 @@ public class MenuTests {
     [Fact]
     public void CheatsShowTheOverlayAndTheirKeys() {
         Game g = new Game();
-        Input.Press(KeyCode.RightControl);
-        Input.Press(KeyCode.A);
-        Input.Press(KeyCode.W);
-        g.Press(KeyCode.N);
-        Input.Release(KeyCode.RightControl);
-        Input.Release(KeyCode.A);
-        Input.Release(KeyCode.W);
+        g.Press(KeyCode.RightControl, KeyCode.A, KeyCode.W, KeyCode.N);
         g.Wait(0.1f);
         Assert.True(MenuManager.cheats_enabled);
         Assert.Contains(g.Texts, t => t.StartsWith("Menu depth: "));
