@@ -598,6 +598,7 @@ public class MenuManager : MonoBehaviour {
                 playerPicker.SetVictoryEffects(0);
                 playerPicker.SetDeathEffects(0);
                 InitUISize();
+                campaign.SetInProgress(false);
                 break;
 
             case eState.LevelComplete:

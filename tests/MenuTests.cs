@@ -95,6 +95,14 @@ public class MenuTests {
     [Fact]
     public void TimeTrialPlaysTodaysIslandAndRecordsTheBestTime() {
         Game g = new Game();
+        // after a campaign's ending, the credits lead back to the title
+        g.Play();
+        g.menu.SetState(MenuManager.eState.CampaignComplete);
+        g.Press(KeyCode.Space);
+        g.Wait(1f);
+        g.Press(KeyCode.Space);
+        g.Wait(1f);
+        Assert.Equal(MenuManager.eState.Title, g.menu.GetState());
         g.menu.QueueState(MenuManager.eState.TimeTrialMain);
         g.Wait(1.5f);
         string month = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(DateTime.Now.Month);
@@ -128,6 +136,12 @@ public class MenuTests {
         g.Press(KeyCode.Escape);
         g.Click("Exit");
         g.Wait(0.5f);
+        Assert.Equal(MenuManager.eState.TimeTrialMain, g.menu.GetState());
+        // and so does a time trial lost
+        g.Click("Play");
+        g.Wait(5f);
+        g.picker.AdjustEnergy(-50f);
+        g.Wait(16f);
         Assert.Equal(MenuManager.eState.TimeTrialMain, g.menu.GetState());
         Assert.Empty(Engine.exceptions);
     }
