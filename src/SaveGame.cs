@@ -171,11 +171,11 @@ public class SaveGame
         {
             if (option == 0)
             {
-                loreId = loreId + "_NN";
+                loreId = loreId + "_PP";
             }
             else
             {
-                loreId = loreId + "_PP";
+                loreId = loreId + "_NN";
             }
         }
       

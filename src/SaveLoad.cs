@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -51,17 +52,24 @@ public class SaveLoad : MonoBehaviour
         {
 		
 			BinaryFormatter bf = new BinaryFormatter();
+			// Only the save's own types may be read back.
+			bf.Binder = new SaveBinder();
 
             string persistentPath = Path.Combine(Application.persistentDataPath , "savedGames.annwn");
 			FileStream file = File.Open(persistentPath, FileMode.Open);
 
+			// A file that cannot be read is closed, and the games already held are kept.
+			try {
 			savedGames =(List<SaveGame> )bf.Deserialize(file);
 		
 		foreach(SaveGame sv in savedGames)
                 {
                     sv.PostLoad();
                 }
+			} catch (SerializationException) {
+			} finally {
                 file.Close();
+			}
 			}
 	}
 

@@ -14,7 +14,7 @@ public class RuleTests {
         SaveLoad.Save();
         List<SaveGame> read;
         using (FileStream f = File.OpenRead(Path.Combine(Application.persistentDataPath, "savedGames.annwn"))) {
-            read = (List<SaveGame>)new BinaryFormatter().Deserialize(f);
+            read = (List<SaveGame>)new BinaryFormatter { Binder = new SaveBinder() }.Deserialize(f);
         }
         Assert.Equal(g.save.worldSeed, read[0].worldSeed);
         Assert.Equal(g.save.storyfragments, read[0].storyfragments);
@@ -58,6 +58,7 @@ public class RuleTests {
         Assert.Equal("STORY02_00_PP", save.FindLore(3, 0));
         Assert.Equal("STORY02_01_NN", save.FindLore(5, 1));
         Assert.Equal("STORY02_00", save.FindLore(3));
+        Assert.Equal("STORY02_00_PP", save.FindLore(3, 0));
         Assert.Equal("STORY02_02_PP", save.AddLore(8, 0));
         Assert.Equal(new[] { 4, -6, 9, 0 }, Enumerable.Range(0, 4).Select(i => save.storyfragments[2, i]));
         // two kind choices of three: the kind ending
