@@ -103,18 +103,18 @@ public class MusicManager : MonoBehaviour
         }
 
 		// A source whose volume has reached exactly zero is stopped, so a stopped source restarts
-		// its clip from the beginning next time.
+		// its clip from the beginning next time. Only a looping track is restarted when it ends.
 		if( src0.volume == 0) {
 			src0.Stop();
 		}
-		else if( !src0.isPlaying) {
+		else if( !src0.isPlaying && src0.loop) {
 			src0.Play();
 		}
 
 		if( src1.volume == 0) {
 			src1.Stop();
 		}
-		else if( !src1.isPlaying) {
+		else if( !src1.isPlaying && src1.loop) {
 			src1.Play();
 		}
 

@@ -209,6 +209,15 @@ public class MenuTests {
         g.Wait(0.1f);
         Assert.True(music.mixer.GetFloat("SfxVol", out v));
         Assert.Equal(-25f, v, 3);
+
+        // a game-over track shorter than the defeat screen plays once and is not restarted
+        music.trackFailure = AudioClip.Create("track_failure", 5 * 44100, 1, 44100, false);
+        g.picker.AdjustEnergy(-50f);
+        g.Wait(8f);
+        Assert.Equal(MenuManager.eState.GameOver, g.menu.GetState());
+        AudioSource failure = music.src0.clip == music.trackFailure ? music.src0 : music.src1;
+        Assert.Equal(music.trackFailure, failure.clip);
+        Assert.False(failure.isPlaying);
     }
 
     [Fact]
