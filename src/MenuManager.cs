@@ -1986,7 +1986,9 @@ public class MenuManager : MonoBehaviour {
         GUI.color = Color.white;
 
         xoff = campaignTabTransition.Evaluate(expandWeightTTMonthly) * 50f;
-        int daysLeftInMonth = cal.GetDaysInMonth(DateTime.Now.Year, DateTime.Now.Month) - cal.GetDayOfMonth(DateTime.Now);
+        // Today counts as a day left, so on the last day of the month the time until midnight is
+        // shown.
+        int daysLeftInMonth = cal.GetDaysInMonth(DateTime.Now.Year, DateTime.Now.Month) - cal.GetDayOfMonth(DateTime.Now) + 1;
         ts2 = new TimeSpan(time.Days + daysLeftInMonth, 0, 0, 0);
 
         if (GUIMenuEntry(StringTable.Get("MENU_TIMETRIALMONTHLY"), ref y, 0, xoff) && !backObscure) {
@@ -2805,10 +2807,12 @@ public class MenuManager : MonoBehaviour {
 
     /// <summary>
     /// A refund returns the cost as energy, so it is refused when the energy would exceed the
-    /// current capacity. With max 20 and energy 15, a skill costing 6 cannot be sold.
+    /// capacity left after the sale. With max 20 and energy 15, a skill costing 6 cannot be sold;
+    /// selling a capacity tier measures against the previous tier's capacity.
     /// </summary>
     bool Sell(ref Skill skill, ref Skill prevSkill) {
-        if (GetCurrentSave().stats.maxEnergy - GetCurrentSave().energy < skill.cost) {
+        float capacity = skill.type == eSkill.Capacity ? prevSkill.value : GetCurrentSave().stats.maxEnergy;
+        if (capacity - GetCurrentSave().energy < skill.cost) {
             FlashEnergy(Color.white);
             PlaySFX(ref sfxPurchaseFail, transform.position);
 

@@ -40,14 +40,15 @@ public class ScreenTests {
         Assert.Equal(30f, stats.maxEnergy);
         Assert.Equal(5f, g.save.energy);
         g.Wait(1f);
-        g.save.energy = 27f;
+        // the refund of 4 may not overflow the 25 left after the sale
+        g.save.energy = 22f;
         g.ClickAt(capacity1);
         Assert.Equal(30f, stats.maxEnergy);
         g.Wait(1f);
-        g.save.energy = 26f;
+        g.save.energy = 21f;
         g.ClickAt(capacity1);
         Assert.Equal(25f, stats.maxEnergy);
-        Assert.Equal(30f, g.save.energy);
+        Assert.Equal(25f, g.save.energy);
         g.Wait(1f);
         g.save.energy = 20f;
         g.ClickAt(Pips(g)[0]);
