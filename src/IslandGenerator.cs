@@ -210,6 +210,8 @@ public class IslandGenerator : MonoBehaviour {
 
         lastDifficulty = difficulty;
 
+        // The last island's mesh and texture are released before new ones are made.
+        Destroy(mesh);
         mesh = new Mesh();
         mesh.name = "Island_"+seed;
         mf.mesh = mesh;
@@ -489,6 +491,7 @@ public class IslandGenerator : MonoBehaviour {
         mc.sharedMesh = null;
         mc.sharedMesh = mesh;
         
+        Destroy(tex);
         tex = new Texture2D(size, size, TextureFormat.ARGB32, false);
         tex.wrapMode = TextureWrapMode.Clamp;
 
@@ -564,9 +567,8 @@ public class IslandGenerator : MonoBehaviour {
         int idxUnsorted = 0;
         if (keepCell) {
             // Walks the sorted flat cells until one has an empty cell in view within range. If
-            // none has, the index runs off the end of the list and throws, so every seeded island
-            // needs at least one such cell.
-            while (true) {
+            // none has, the player starts on the first cell, as on islands without keepCell.
+            while (idxUnsorted < unsortedCells.Count) {
                 Cell c = unsortedCells[idxUnsorted];
                 Cell c2 = this.ScanForEmptyCellNearby(this.GetGroundPosPure(c).y - 0.1f, this.GetGroundPosPure(c).y+2, this.GetGroundPosPure(c), 256, true);
                 if (c2 != null) {
@@ -574,6 +576,9 @@ public class IslandGenerator : MonoBehaviour {
                 } else {
                     idxUnsorted++;
                 }
+            }
+            if (idxUnsorted == unsortedCells.Count) {
+                idxUnsorted = 0;
             }
         } else {
             idxUnsorted = 0;
@@ -618,10 +623,13 @@ public class IslandGenerator : MonoBehaviour {
 
         Vector3 testV = Vector3.zero;
         for (int i = 0; i < numCairns >> 1; i++) {
-            // The start is drawn only from the first Count-10 entries, and the walk wraps to find
-            // a Null cell. Fewer than 11 flat cells makes the range empty or reversed, and if no
-            // Null cell is left the walk never ends.
-            int idx = Random.Range(0, unsortedCells.Count - 10);
+            // The start is drawn only from the first Count-10 entries (always the first entry on
+            // islands with 10 or fewer flat cells), and the walk wraps to find a Null cell. Once
+            // no Null cell is left, no more plants are placed.
+            if (!unsortedCells.Exists(x => x.type == Cell.eType.Null)) {
+                break;
+            }
+            int idx = Random.Range(0, Mathf.Max(0, unsortedCells.Count - 10));
             Cell c = unsortedCells[idx];
             while (c.type != Cell.eType.Null) {
                 idx++;
@@ -633,7 +641,10 @@ public class IslandGenerator : MonoBehaviour {
             SetCell(c, Cell.eType.Sapling, true);
         }
         for (int i = 0; i < (numCairns>>2); i++) {
-            int idx = Random.Range(0, unsortedCells.Count - 10);
+            if (!unsortedCells.Exists(x => x.type == Cell.eType.Null)) {
+                break;
+            }
+            int idx = Random.Range(0, Mathf.Max(0, unsortedCells.Count - 10));
             Cell c = unsortedCells[idx];
             while (c.type != Cell.eType.Null) {
                 idx++;
@@ -1067,6 +1078,10 @@ public class IslandGenerator : MonoBehaviour {
             weight = Mathf.Min(1f, c.energy);
             weightGlow = Mathf.Max(c.energy-1, 0f);
         } else if (c.type == Cell.eType.Player) {
+            // Player spawns have no pool, so this occupier is null.
+            if (c.occupier != null) {
+                c.occupier.transform.position = pos;
+            }
             weight = 1f;
         } else {
             if (c.energy < 1f) {
@@ -1227,18 +1242,15 @@ public class IslandGenerator : MonoBehaviour {
         int cand = 0;
 
         // Searches square rings of growing radius 2..39 around the target. Only cells on the ring
-        // edge are tested, so nearer rings win. Because the loops run from -i to i-1, the +i side
-        // of each ring is skipped.
+        // edge are tested, so nearer rings win. Parts of a ring outside the grid are skipped.
         for (int i = 2; i < 40; i++) {
-            for (int x = (int)target.x - i; x < (int)target.x + i; x++) {
-                // Bounds use break, not continue. For target cells more than i from the low edge,
-                // a ring that starts past the grid edge is skipped entirely.
+            for (int x = (int)target.x - i; x <= (int)target.x + i; x++) {
                 if (x >= 0 && x < size) {
                     int newX = x - (int)target.x;
                     if (newX < 0) {
                         newX *= -1;
                     }
-                    for (int y = (int)target.z - i; y < (int)target.z + i; y++) {
+                    for (int y = (int)target.z - i; y <= (int)target.z + i; y++) {
                         if (y >= 0 && y < size) {
                             int newY = y - (int)target.z;
                             if (newY < 0) {
@@ -1270,11 +1282,11 @@ public class IslandGenerator : MonoBehaviour {
                                 }
                             }
                         } else {
-                            break;
+                            continue;
                         }
                     }
                 } else {
-                    break;
+                    continue;
                 }
             }
             cand = 0;

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -37,7 +38,19 @@ public class IslandTests {
             Assert.Single(isle.cells, c => c.type == Cell.eType.Watchman);
             Assert.Contains(isle.cells, c => c.type == Cell.eType.Totem);
         }
+        // difficulty 0, three flat cells: fewer than the ten the plant draw leaves out, too few for all plants
+        Assert.True(Task.Run(() => isle.Generate(-1, 86, 0f)).Wait(10000));
+        Assert.Single(isle.cells, c => c.type == Cell.eType.Player);
         Assert.Empty(Engine.exceptions);
+
+        // the empty-cell search reaches the high side of each ring and rings that cross the grid edge
+        isle.Generate(-1, 1234, 0.2f);
+        Cell free = isle.cells.Where(c => c.flat && c.type == Cell.eType.Null).OrderBy(c => c.GetGroundPos().x + c.GetGroundPos().z).First();
+        foreach (Cell c in isle.cells.Where(c => c != free)) {
+            c.energy = 1f;
+        }
+        Assert.Same(free, isle.ScanForEmptyCellNearby(0f, 9999f, free.GetGroundPos() - new Vector3(2f, 0f, 2f), 256, false));
+        Assert.Same(free, isle.ScanForEmptyCellNearby(0f, 9999f, new Vector3(0.5f, 0f, 0.5f), 256, false));
     }
 
     [Fact]
