@@ -61,8 +61,9 @@ public class ParticleAttractor : MonoBehaviour
 
         numParticlesAlive = ps.GetParticles(m_Particles);
 
-        // Change the particle velocity every tick
+        // Change the particle velocity every tick; the same pull applies to every particle.
         float accelerator = speed * totalFrameTime;
+        accelerator = Mathf.Clamp( accelerator * 90f, 0f, 1f );
 
         float accelFactor = 1f;
         { int i = 0;
@@ -82,10 +83,6 @@ public class ParticleAttractor : MonoBehaviour
                 }
 
                 vDist = vDist.normalized * 10f;
-                // Reassigned inside the loop, so each particle after the first gets a value
-                // multiplied by 90 again and clamped; in practice it saturates at 1 and velocity
-                // snaps to the target direction.
-                accelerator = Mathf.Clamp( accelerator * 90f, 0f, 1f );
 
                 m_Particles[i].velocity = vDist * accelerator + m_Particles[i].velocity * (1f - accelerator);
 

@@ -18,4 +18,9 @@ public class VideoSurface : MonoBehaviour
         Vector3 scale = image.transform.localScale;
 		image.transform.localScale = scale;
     }
+
+	void OnDestroy()
+	{
+		Destroy(text);
+	}
 }

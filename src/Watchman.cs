@@ -56,13 +56,13 @@ public class Watchman : MonoBehaviour {
 
 	/// <summary>
 	/// Runs once per enable; clears fixupComplete again while the player, picker or balance is
-	/// still missing, so the next Update retries the lookup.
+	/// still missing, so the next Update retries the lookup. The state goes back to Init only on
+	/// enable, so a retry does not break off draining, summoning or dying.
 	/// </summary>
 	void Fixup() {
 		if (fixupComplete) return;
 		fixupComplete = true;
 
-		state = eState.Init;
 		eyeLight = eyeTransform.GetComponent<Light>();
 		GameObject plrGo = GameObject.FindGameObjectWithTag("Player");
 		if (plrGo) playerTransform = plrGo.transform;
@@ -105,6 +105,7 @@ public class Watchman : MonoBehaviour {
 
 	void OnEnable() {
         fixupComplete = false;
+		state = eState.Init;
         Fixup();
 	}
 
@@ -327,7 +328,7 @@ public class Watchman : MonoBehaviour {
 			case eState.SummonHounds: {
 				// Do a look-at dance, looking at the position where we want to spawn the hound
 				
-				float wave = Mathf.Cos(timeInState*270f);
+				float wave = Mathf.Cos(timeInState*270f*Mathf.Deg2Rad);
 				float watchrate = turnSpeed * 3.0f;
 				Vector3 tgtPos = menu.isle.GetGroundPosPure(drainCell);
 				tgtPos.y += 0.5f + 0.5f * wave;
