@@ -259,7 +259,7 @@ public class IslandGenerator : MonoBehaviour {
         Debug.Log("Generate(): Allocated " + (size * size * 4) + " verts and " + (size * size * 6) + " indices.");
 
         float v = 0f;
-        Vector2 center = new Vector2((float)size * 0.5f, (float)size * 0.5f);
+        Vector2 center = new Vector2(size * 0.5f, size * 0.5f);
         Vector2 p = Vector2.zero;
 
         //Are we low or high?
@@ -271,14 +271,14 @@ public class IslandGenerator : MonoBehaviour {
             for (int x = 0; x < size + 1; x++) {
 
 
-                p.x = (float)x + 0.5f;
-                p.y = (float)y + 0.5f;
+                p.x = x + 0.5f;
+                p.y = y + 0.5f;
 
                 Vector2 delta = p - center;
 
-                v = (Mathf.PerlinNoise((float)x / pscale1 + offsetX, (float)y / pscale1 + offsetY) * amp1);
+                v = (Mathf.PerlinNoise(x / pscale1 + offsetX, y / pscale1 + offsetY) * amp1);
                 if (useSecondOctave) {
-                    v += (Mathf.PerlinNoise((float)x / pscale2 + offsetX, (float)y / pscale2 + offsetY) * amp2);
+                    v += (Mathf.PerlinNoise(x / pscale2 + offsetX, y / pscale2 + offsetY) * amp2);
                 }
 
                 v *= Mathf.Lerp(0.7f, 1.6f, difficulty);
@@ -289,7 +289,7 @@ public class IslandGenerator : MonoBehaviour {
                 v-=Mathf.Lerp(5f, 0f, 1 - (inv_difficulty*inv_difficulty*inv_difficulty));
 
                 if (shapeTest < 50) {
-                    float s = Mathf.Clamp(delta.magnitude / ((float)size * 0.5f), 0, 1f);
+                    float s = Mathf.Clamp(delta.magnitude / (size * 0.5f), 0, 1f);
                     //[0-20]==Pit,[20-50]=Dip
                     if(shapeTest < 20) {
                         // s is the distance from the centre scaled to 0..1. Noise fades to zero at
@@ -311,7 +311,7 @@ public class IslandGenerator : MonoBehaviour {
                     // Averages the round distance with the square (Chebyshev) distance, so Steppe
                     // and Ridge islands have rounded-square outlines instead of circles.
                     float d = (delta.magnitude+Mathf.Max(Mathf.Abs(delta.x), Mathf.Abs(delta.y)))*0.5f;
-                    float s = Mathf.Clamp(d / ((float)size * 0.5f), 0, 1f);
+                    float s = Mathf.Clamp(d / (size * 0.5f), 0, 1f);
                     //(50-70)=Steppe,[70-100]=Ridge
                     if (shapeTest < 70) {
                         v *= (1 - (s * s));
@@ -341,7 +341,7 @@ public class IslandGenerator : MonoBehaviour {
                     v = Mathf.Floor(v);
                 }
 
-                heights[(y * (size + 1)) + x] = (float)v*quantizeHeight;
+                heights[(y * (size + 1)) + x] = v * quantizeHeight;
             }
         }
 
@@ -389,7 +389,7 @@ public class IslandGenerator : MonoBehaviour {
         }
 
         float lowestY = 99999.9f;
-        float uvScale = 1f / (float)size;
+        float uvScale = 1f / size;
         for (int y = 0; y < size; y++) {
             for (int x = 0; x < size; x++) {
 
@@ -400,10 +400,10 @@ public class IslandGenerator : MonoBehaviour {
                 verts[(idx * 6) + 2] = new Vector3(x, heights[x + ((y + 1) * (size + 1))], y + 1);
                 verts[(idx * 6) + 3] = new Vector3(x + 1, heights[(x + 1) + ((y + 1) * (size + 1))], y + 1);
 
-                uvs[(idx * 6) + 0] = new Vector2((float)x * uvScale, (float)y * uvScale);
-                uvs[(idx * 6) + 1] = new Vector2((float)(x + 1) * uvScale, (float)(y) * uvScale);
-                uvs[(idx * 6) + 2] = new Vector2((float)(x) * uvScale, (float)(y + 1) * uvScale);
-                uvs[(idx * 6) + 3] = new Vector2((float)(x + 1) * uvScale, (float)(y + 1) * uvScale);
+                uvs[(idx * 6) + 0] = new Vector2(x * uvScale, y * uvScale);
+                uvs[(idx * 6) + 1] = new Vector2((x + 1) * uvScale, y * uvScale);
+                uvs[(idx * 6) + 2] = new Vector2(x * uvScale, (y + 1) * uvScale);
+                uvs[(idx * 6) + 3] = new Vector2((x + 1) * uvScale, (y + 1) * uvScale);
 
                 Vector3 n1;
                 Vector3 n2;

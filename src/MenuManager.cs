@@ -1260,7 +1260,7 @@ public class MenuManager : MonoBehaviour {
             Color actualColor = GUI.color;
             actualColor.a = fade;
             GUI.color = actualColor;
-            GUI.DrawTextureWithTexCoords(new Rect(0, 0, (float)Screen.width, (float)Screen.height), blackTexture, wholeUV);
+            GUI.DrawTextureWithTexCoords(new Rect(0, 0, Screen.width, Screen.height), blackTexture, wholeUV);
         }
     }
 
@@ -2270,7 +2270,7 @@ public class MenuManager : MonoBehaviour {
 
             GUI.color = Color.grey;
             float deltaSizeD = iconSize * 0.3f;
-            Vector2 posD = (Vector2)i.coords;
+            Vector2 posD = i.coords;
             ConvertPosToScreen_Map(ref posD, ref deltaSizeD);
             Rect rectD = new Rect(posD.x - deltaSizeD * 0.5f, posD.y - deltaSizeD * 0.5f, deltaSizeD, deltaSizeD);
             GUI.DrawTextureWithTexCoords(rectD, energyTexture, wholeUV);
@@ -2309,7 +2309,7 @@ public class MenuManager : MonoBehaviour {
                     float culmRadius = (currentSave.loreCount >= currentSave.totalLoreCount - 1 ? iconSize : origSize) * 0.8f;
                     float radius = culmRadius * 0.35f;
                     for (int k = 0; k < currentSave.totalLoreCount - 1; ++k) {
-                        float angle = (float)k * Mathf.PI * 2f / ((float)(currentSave.totalLoreCount - 1));
+                        float angle = k * Mathf.PI * 2f / (currentSave.totalLoreCount - 1);
                         angle += Time.timeSinceLevelLoad * 0.4f;
                         Vector2 posCule = new Vector2(pos.x + culmRadius * Mathf.Sin(angle), pos.y + culmRadius * Mathf.Cos(angle));
                         Rect rC = new Rect(posCule.x - radius * 0.5f, posCule.y - radius * 0.5f, radius, radius);
@@ -2697,7 +2697,7 @@ public class MenuManager : MonoBehaviour {
 
         // The full-screen invisible button is drawn after the icons and panels, so their clicks
         // are used first. A click anywhere else clears the selection.
-        if (!backObscure && GUI.Button(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), string.Empty, campaign.iconStyle)) {
+        if (!backObscure && GUI.Button(new Rect(0f, 0f, Screen.width, Screen.height), string.Empty, campaign.iconStyle)) {
             selectedIsland = -1;
         }
     }
@@ -2944,7 +2944,7 @@ public class MenuManager : MonoBehaviour {
                 float angle = ((tr * 120f) + i * skillCurvature + skillRotation) * Mathf.Deg2Rad;
                 skillPosition.x = Mathf.Sin(angle);
                 skillPosition.y = Mathf.Cos(angle);
-                dir1 = dir2 + skillPosition * 0.15f * (float)(i + 1);
+                dir1 = dir2 + skillPosition * 0.15f * (i + 1);
 
                 if (i < 5) {
                     // Slot 0 has no earlier purchasable tier, so its predecessor counts as owned.

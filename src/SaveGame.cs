@@ -201,7 +201,7 @@ public class SaveGame
                             positives++;
                         }
                     }
-                    lastratio = (float)positives / (float)i;
+                    lastratio = (float)positives / i;
                 }
                 if (option >= 0)
                 {                    
