@@ -388,7 +388,6 @@ public class IslandGenerator : MonoBehaviour {
             }
         }
 
-        float lowestY = 99999.9f;
         float uvScale = 1f / size;
         for (int y = 0; y < size; y++) {
             for (int x = 0; x < size; x++) {
@@ -471,10 +470,6 @@ public class IslandGenerator : MonoBehaviour {
                     normals[(idx * 6) + 2] = n;
                     normals[(idx * 6) + 4] = n;
                     normals[(idx * 6) + 5] = n;
-                }
-                // lowestY is computed but never read afterwards.
-                if(verts[(idx*6)].y < lowestY) {
-                    lowestY = verts[(idx * 6)].y;
                 }
             }
         }
@@ -621,7 +616,6 @@ public class IslandGenerator : MonoBehaviour {
         //Place our saplings and trees
         int numCairns = 40 - (int)(difficulty * 20f);
 
-        Vector3 testV = Vector3.zero;
         for (int i = 0; i < numCairns >> 1; i++) {
             // The start is drawn only from the first Count-10 entries (always the first entry on
             // islands with 10 or fewer flat cells), and the walk wraps to find a Null cell. Once
@@ -1238,9 +1232,6 @@ public class IslandGenerator : MonoBehaviour {
         Cell c = null;
         Cell cTarget = GetCellAtPosition(target);
 
-        int test = 0;
-        int cand = 0;
-
         // Searches square rings of growing radius 2..39 around the target. Only cells on the ring
         // edge are tested, so nearer rings win. Parts of a ring outside the grid are skipped.
         for (int i = 2; i < 40; i++) {
@@ -1258,13 +1249,11 @@ public class IslandGenerator : MonoBehaviour {
                             }
                             if (newX >= i || newY >= i) {
                                 c = this.GetCellAtPosition(x, y);
-                                test++;
                                 if (c != null) {
                                     Vector3 pos = GetGroundPosPure(c);
                                     if (c.flat) {
                                         if (c.energy == 0) {
                                             if (pos.y > minHeight && pos.y < maxHeight) {
-                                                cand++;
                                                 if (testLOS) {
                                                     Vector3 v = pos + (Vector3.up * 1.8f);
                                                     // Line of sight is checked from eye height (1.8) at
@@ -1281,16 +1270,10 @@ public class IslandGenerator : MonoBehaviour {
                                     }
                                 }
                             }
-                        } else {
-                            continue;
                         }
                     }
-                } else {
-                    continue;
                 }
             }
-            cand = 0;
-            test = 0;
         }
 
         return null;

@@ -1610,7 +1610,6 @@ public class MenuManager : MonoBehaviour {
         Color colToday = new Color(guiHaloGlow.r, guiHaloGlow.g, guiHaloGlow.b, 0.25f * calendarPageWeightClamped);
         Color c = new Color(1, 1, 1, weight);
         DateTime date = new DateTime(year, month, 1);
-        DateTime dateEOM = date.AddMonths(1).AddDays(-1);
         DateTime currentDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
         int dayOffset = -(int)date.DayOfWeek;
         int day = 0;
@@ -2083,12 +2082,10 @@ public class MenuManager : MonoBehaviour {
         string s = t.str;
         Color c = tutorialStyle.active.textColor;
         float sinWeight = 0f;
-        float cosWeight = 0f;
         // After 6 s the text flashes once every 3 s, during the last second of each cycle only.
         float ct = tutorialTimer > 6f ? (tutorialTimer % 3f) - 2f : 0f;
         if (ct > 0) {
             sinWeight = Mathf.Sin(ct * Mathf.PI * 2f);
-            cosWeight = Mathf.Cos(ct * Mathf.PI * 2f);
         }
         c = Color.Lerp(c, Color.cyan, sinWeight);
         c.a *= fadeTutorial * (1f - messageFade);
@@ -2467,7 +2464,6 @@ public class MenuManager : MonoBehaviour {
             // chosen by the sign of the value.
             if (t != 0 && t != 99) {
                 string str = SaveGame.GetLoreId(currentSave.storyid, j, -1);
-                int t1 = currentSave.storyfragments[currentSave.storyid, j];
                 // Each entry fades out as it nears the top or bottom edge of the panel, shaped by
                 // loreFadeoff.
                 float alpha = 1f - Mathf.Abs((y - centre.y) / size);
@@ -2484,7 +2480,7 @@ public class MenuManager : MonoBehaviour {
                 }
 
                 y += entryHeight;
-                string key = str + ((t1 > 0) ? "_PP" : "_NN");
+                string key = str + ((t > 0) ? "_PP" : "_NN");
                 alpha = 1f - Mathf.Abs((y - centre.y) / size);
                 alpha = loreFadeoff.Evaluate(alpha);
                 col = softKnot;
@@ -2636,8 +2632,6 @@ public class MenuManager : MonoBehaviour {
         }
 
         if (selectedIslandFade > 0) {
-            float culm = 1f;
-            Island i = campaign.islandList[selectedIslandCached];
             LevelStatus ls = currentSave.levelState[selectedIslandCached];
             float selectedIslandFade2 = 1f - ((1f - selectedIslandFade) * (1f - selectedIslandFade));
             centre.x = Screen.width * (0.75f + 0.25f * (1f - expandWeightMap * selectedIslandFade2));

@@ -22,11 +22,6 @@ public class ParticleAttractor : MonoBehaviour
     {
         ps = GetComponent<ParticleSystem>();
 
-        if (!GetComponent<Transform>())
-        {
-            GetComponent<Transform>();
-        }
-
         m_Particles = new ParticleSystem.Particle[ps.main.maxParticles];
         m_frameHistory = new float[m_frameHistoryCount];
         for( int i = 0; i < m_frameHistoryCount; i++ ) {
@@ -65,34 +60,18 @@ public class ParticleAttractor : MonoBehaviour
         float accelerator = speed * totalFrameTime;
         accelerator = Mathf.Clamp( accelerator * 90f, 0f, 1f );
 
-        float accelFactor = 1f;
-        { int i = 0;
-            while ( i < numParticlesAlive) {
-                //For slowing down the particle when it's get close to the target
-                Vector3 vDist = v - m_Particles[i].position;
-                float dist = vDist.magnitude;
-                if (dist < 50)
-                {
-                    // Set to 51 - dist within 50 units but not used afterward in the velocity
-                    // blend.
-                    accelFactor = 51f - dist;
-                }
-                else
-                {
-                    accelFactor = 1f;
-                }
+        for (int i = 0; i < numParticlesAlive; i++) {
+            Vector3 vDist = v - m_Particles[i].position;
+            float dist = vDist.magnitude;
 
-                vDist = vDist.normalized * 10f;
+            vDist = vDist.normalized * 10f;
 
-                m_Particles[i].velocity = vDist * accelerator + m_Particles[i].velocity * (1f - accelerator);
+            m_Particles[i].velocity = vDist * accelerator + m_Particles[i].velocity * (1f - accelerator);
 
-                if ( dist < 0.3f ) {
-                    // Particles that reach within 0.3 units of the target are made to expire
-                    // almost immediately.
-                    m_Particles[i].remainingLifetime = 0.01f;
-                }
-
-                i++;
+            if ( dist < 0.3f ) {
+                // Particles that reach within 0.3 units of the target are made to expire
+                // almost immediately.
+                m_Particles[i].remainingLifetime = 0.01f;
             }
         }
 

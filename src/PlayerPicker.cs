@@ -631,9 +631,7 @@ public class PlayerPicker : MonoBehaviour {
         const float scale = 0.4f;
 
         // 0.017453292 converts degrees to radians; at fov 60 the result is about 0.35.
-        float t = Mathf.Sin( 0.017453292f * fov ) * scale;
-
-        return t;
+        return Mathf.Sin( 0.017453292f * fov ) * scale;
     }
 
     void OnGUI() {

@@ -15,8 +15,6 @@ public class VideoSurface : MonoBehaviour
 		text  = new RenderTexture((int)player.clip.width, (int)player.clip.height, 0);
 		player.targetTexture = text;
 		image.texture = text;
-        Vector3 scale = image.transform.localScale;
-		image.transform.localScale = scale;
     }
 
 	void OnDestroy()
