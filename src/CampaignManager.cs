@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class CampaignManager : MonoBehaviour {
     public static int islandsPerSector = 4;
-    const int numSectors = 8;
+    public const int numSectors = 8;
 
     public GUIStyle iconStyle = new GUIStyle();
 

@@ -630,8 +630,8 @@ public class PlayerPicker : MonoBehaviour {
 
         const float scale = 0.4f;
 
-        // 0.017453292 converts degrees to radians; at fov 60 the result is about 0.35.
-        return Mathf.Sin( 0.017453292f * fov ) * scale;
+        // At fov 60 the result is about 0.35.
+        return Mathf.Sin( Mathf.Deg2Rad * fov ) * scale;
     }
 
     void OnGUI() {

@@ -56,7 +56,7 @@ public class SaveGame
 
         bestTimes = new List<TimeEntry>();
 
-        levelState = new LevelStatus[CampaignManager.islandsPerSector * 8];
+        levelState = new LevelStatus[CampaignManager.islandsPerSector * CampaignManager.numSectors];
         for (int i = 0; i < levelState.Length; ++i)
         {
             levelState[i] = new LevelStatus();
