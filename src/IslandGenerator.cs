@@ -510,7 +510,7 @@ public class IslandGenerator : MonoBehaviour {
         int peakX = 0;
         int peakY = 0;
         float peakH = 0f;
-        Vector3 tv3;
+        Vector3 groundPos;
         
         List<Cell> unsortedCells = new List<Cell>();
         for (int x = 0; x < this.size; x++) {
@@ -533,12 +533,12 @@ public class IslandGenerator : MonoBehaviour {
                     tex.SetPixel(x, y, cRock);
                     cells[(y * size) + x].flat = false;
                 } else {
-                    tv3.x = x + 0.5f;
-                    tv3.z = y + 0.5f;
-                    tv3.y = h;
+                    groundPos.x = x + 0.5f;
+                    groundPos.z = y + 0.5f;
+                    groundPos.y = h;
                     cells[(y * size) + x].flat = true;
                     
-                    cells[(y * size) + x].SetGroundPos(tv3);
+                    cells[(y * size) + x].SetGroundPos(groundPos);
                     if(h > peakH) {
                         peakH = h;
                         peakX = x;
@@ -1309,18 +1309,18 @@ public class IslandGenerator : MonoBehaviour {
     }
 
     void SetAnimProgress(Cell c, float weight) {
-        float weight2 = 0f;
-        float weight3 = 0f;
+        float faceDelta = 0f;
+        float progress = 0f;
         switch (c.type) {
             case Cell.eType.Totem:
-                weight3 = 142f + (menu.totemAnimTweak.Evaluate(weight) * 74);
-                weight2 = 90f;
+                progress = 142f + (menu.totemAnimTweak.Evaluate(weight) * 74);
+                faceDelta = 90f;
                 break;
             case Cell.eType.Tree:
-                weight3 = 68f + (weight * 74);
+                progress = 68f + (weight * 74);
                 break;
             case Cell.eType.Sapling:
-                weight3 = (weight * 68);
+                progress = (weight * 68);
                 break;
             default:
                 Debug.LogError("Wrong type to set anim progress on");
@@ -1328,16 +1328,16 @@ public class IslandGenerator : MonoBehaviour {
         }
         // The three stages share one 216-frame timeline: Sapling 0..68, Tree 68..142, Totem
         // 142..216.
-        weight3 /= 216f;
+        progress /= 216f;
 
         FacePlayer fp = c.occupier.GetComponent<FacePlayer>();
         if (fp) {
-            fp.delta = weight2;
+            fp.delta = faceDelta;
         }
 
         AnimatorAccessor aa = c.occupier.GetComponent<AnimatorAccessor>();
         if (aa) {
-            aa.SetProgress(weight3);
+            aa.SetProgress(progress);
         }
     }
 

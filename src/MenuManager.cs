@@ -1319,12 +1319,12 @@ public class MenuManager : MonoBehaviour {
         int batch = 0;
         // The integer part gives the full pips and the fraction gives one partly grown pip. With
         // 7.4 energy, seven pips are drawn, then one at energyPipTransition(0.4) scale.
-        int s4 = (int)s_energy;
-        float s_e = s_energy - s4;
-        int s4m = (int)s_energyMax;
-        float s_em = s_energyMax - s4m;
+        int fullPips = (int)s_energy;
+        float pipFraction = s_energy - fullPips;
+        int capacityPips = (int)s_energyMax;
+        float capacityFraction = s_energyMax - capacityPips;
 
-        for (int i = 0; i < s4; ++i) {
+        for (int i = 0; i < fullPips; ++i) {
             GuiEnergyPip(centre, 1f, Color.white, energyTexture);
             centre.x += s;
 
@@ -1336,12 +1336,12 @@ public class MenuManager : MonoBehaviour {
             }
         }
 
-        if (s_e > 0) {
-            float u = energyPipTransition.Evaluate(s_e);
+        if (pipFraction > 0) {
+            float u = energyPipTransition.Evaluate(pipFraction);
             GuiEnergyPip(centre, u, Color.white, energyTexture);
         }
 
-        for (int i = s4; i < s4m; ++i) {
+        for (int i = fullPips; i < capacityPips; ++i) {
             GuiEnergyPip(centre, 1f, Color.white, energyEmptyTexture);
             centre.x += s;
 
@@ -1351,8 +1351,8 @@ public class MenuManager : MonoBehaviour {
             }
         }
 
-        if (s_em > 0) {
-            float u = energyPipTransition.Evaluate(s_em);
+        if (capacityFraction > 0) {
+            float u = energyPipTransition.Evaluate(capacityFraction);
             GuiEnergyPip(centre, u, Color.white, energyEmptyTexture);
         }
 
@@ -2308,8 +2308,8 @@ public class MenuManager : MonoBehaviour {
                     for (int k = 0; k < currentSave.totalLoreCount - 1; ++k) {
                         float angle = k * Mathf.PI * 2f / (currentSave.totalLoreCount - 1);
                         angle += Time.timeSinceLevelLoad * 0.4f;
-                        Vector2 posCule = new Vector2(pos.x + culmRadius * Mathf.Sin(angle), pos.y + culmRadius * Mathf.Cos(angle));
-                        Rect rC = new Rect(posCule.x - radius * 0.5f, posCule.y - radius * 0.5f, radius, radius);
+                        Vector2 pipPos = new Vector2(pos.x + culmRadius * Mathf.Sin(angle), pos.y + culmRadius * Mathf.Cos(angle));
+                        Rect rC = new Rect(pipPos.x - radius * 0.5f, pipPos.y - radius * 0.5f, radius, radius);
                         GUI.DrawTextureWithTexCoords(rC, (k < currentSave.loreCount) ? energyTexture : energyEmptyTexture, wholeUV);
                     }
                 }

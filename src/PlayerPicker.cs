@@ -397,8 +397,8 @@ public class PlayerPicker : MonoBehaviour {
                     else if ( tgtCell.flat && island != null ) {
                         showHighlight = true;
 
-                        Vector3 hightly = isle.GetGroundPosPure( tgtCell );
-                        squareHighlight.transform.position = hightly;
+                        Vector3 highlightPos = isle.GetGroundPosPure( tgtCell );
+                        squareHighlight.transform.position = highlightPos;
 
                         squareHighlight.GetComponent<Ripple>().SetCurrentCell( tgtCell );
 
@@ -440,7 +440,7 @@ public class PlayerPicker : MonoBehaviour {
                                     energyCurrent += isle.FeedCell( tgtCell, Time.deltaTime * menu.GetCurrentSave().stats.feedSpeed);
                                 }
                                 // vfx
-                                Vector3 pos = hightly + Vector3.up * -0.05f;
+                                Vector3 pos = highlightPos + Vector3.up * -0.05f;
                                 menu.fx.TriggerLooping(FxManager.eFx.energySurge, instanceId, animalPosition, pos);
                                 gentleDrain = true;
                             }
@@ -457,18 +457,18 @@ public class PlayerPicker : MonoBehaviour {
                                     menu.PlaySFXLoop(ref sfxDrainLoop, transform, 1f, 1f);
                                     draining = 2;
 
-                                    float fromHound = isle.DrainCell( tgtCell, Time.deltaTime * menu.GetCurrentSave().stats.drainSpeed );
+                                    float drained = isle.DrainCell( tgtCell, Time.deltaTime * menu.GetCurrentSave().stats.drainSpeed );
                                     // At full energy the drain still runs on the cell, but the
                                     // drained amount is discarded.
                                     if(energyCurrent >= menu.GetCurrentSave().stats.maxEnergy) {
                                         menu.FlashEnergy( menu.energyFullColor );
                                     }
                                     else {
-                                        energyCurrent += fromHound;
+                                        energyCurrent += drained;
                                     }
 
                                     // vfx
-                                    menu.fx.TriggerLooping(FxManager.eFx.energySurge, instanceId+1, hightly, animalPosition);
+                                    menu.fx.TriggerLooping(FxManager.eFx.energySurge, instanceId+1, highlightPos, animalPosition);
                                     gentleDrain = true;
                                 }
                             }

@@ -7,13 +7,13 @@ public class Ripple : MonoBehaviour {
 
     public bool stretch;
 
-    private Vector3 startY;
+    private Vector3 startPos;
     private Cell currentCell;
 
 	// Use this for initialization
 	void Start () {
         // Remembers the starting world position; in bob mode the object oscillates around it.
-        startY = transform.position;
+        startPos = transform.position;
 	}
 
     public void SetCurrentCell( Cell c ) {
@@ -50,11 +50,11 @@ public class Ripple : MonoBehaviour {
             transform.localScale = vStartScale;
         }
         else {
-            Vector3 vStartY = startY;
+            Vector3 pos = startPos;
 
-            vStartY.y += Mathf.Sin( Time.timeSinceLevelLoad * rippleSpeed ) * rippleScale;
+            pos.y += Mathf.Sin( Time.timeSinceLevelLoad * rippleSpeed ) * rippleScale;
 
-            transform.position = vStartY;
+            transform.position = pos;
         }
 	}
 }

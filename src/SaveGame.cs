@@ -310,22 +310,22 @@ public class SaveGame
 
     public bool IsStoryComplete(int id)
     {
-        bool invalid = false;
+        bool complete = false;
         for (int i = 0; i < 20; ++i)
         {
             if (storyfragments[id, i] != 99)
-                invalid = true;
+                complete = true;
 
         }
-        if (invalid)
+        if (complete)
         {
             for (int i = 0; i < 20; ++i)
             {
                 if (storyfragments[id, i] == 0)
-                    invalid = false;
+                    complete = false;
             }
         }
-        return invalid;
+        return complete;
     }
     public bool IsStoryValid(int id)
     {
