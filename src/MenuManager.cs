@@ -836,8 +836,7 @@ public class MenuManager : MonoBehaviour {
             fade += deltaTime * 6f;
             if (fade > 1f) {
                 fade = 1f;
-                int step = menuStateQueuedStep;
-                SetState(menuStateQueued, step);
+                SetState(menuStateQueued, menuStateQueuedStep);
             }
         } else {
             if (fade > 0f) {
@@ -1181,8 +1180,8 @@ public class MenuManager : MonoBehaviour {
         if (i.obelisk >= 0) {
             for (int l = 0; l < currentSave.totalLoreCount; ++l)
             {
-                int loreId = currentSave.storyfragments[currentSave.storyid, l];
-                if (loreId == (island_id + 1) || loreId == -(island_id + 1))
+                int fragment = currentSave.storyfragments[currentSave.storyid, l];
+                if (fragment == (island_id + 1) || fragment == -(island_id + 1))
                 {
                     return false;
                 }
@@ -2242,8 +2241,6 @@ public class MenuManager : MonoBehaviour {
 
                     delta = pos2 - delta;
 
-                    Vector2 pos3 = pos1;
-
                     // The link covers 80% of the distance to the neighbour, rotated round this
                     // island's centre to point at it.
                     float size = delta.magnitude * 0.8f;
@@ -2258,7 +2255,7 @@ public class MenuManager : MonoBehaviour {
 
                     GUI.color = col;
 
-                    Rect r = new Rect(pos3.x - connectionWidth * 0.5f, pos3.y - connectionWidth * 0.5f, size, connectionWidth);
+                    Rect r = new Rect(pos1.x - connectionWidth * 0.5f, pos1.y - connectionWidth * 0.5f, size, connectionWidth);
                     GUIUtility.RotateAroundPivot(angle, pos1);
                     GUI.DrawTextureWithTexCoords(r, islandLinkTexture, wholeUV);
                     GUIUtility.RotateAroundPivot(-angle, pos1);
