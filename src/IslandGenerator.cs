@@ -512,7 +512,7 @@ public class IslandGenerator : MonoBehaviour {
         float peakH = 0f;
         Vector3 groundPos;
         
-        List<Cell> unsortedCells = new List<Cell>();
+        List<Cell> flatCells = new List<Cell>();
         for (int x = 0; x < this.size; x++) {
             for (int y = 0; y < this.size; y++) {
                 SetCell(cells[(y * size) + x], Cell.eType.Null, true);
@@ -545,7 +545,7 @@ public class IslandGenerator : MonoBehaviour {
                         peakY = y;
                     }
 
-                    unsortedCells.Add(cells[(y * size) + x]);
+                    flatCells.Add(cells[(y * size) + x]);
                 }
             }
         }
@@ -557,29 +557,29 @@ public class IslandGenerator : MonoBehaviour {
         
         // Orders the flat cells by Cell's own comparison, lowest ground first. The player start and
         // the plant picks both depend on that order.
-        unsortedCells.Sort();
+        flatCells.Sort();
 
-        int idxUnsorted = 0;
+        int playerIdx = 0;
         if (keepCell) {
             // Walks the sorted flat cells until one has an empty cell in view within range. If
             // none has, the player starts on the first cell, as on islands without keepCell.
-            while (idxUnsorted < unsortedCells.Count) {
-                Cell c = unsortedCells[idxUnsorted];
+            while (playerIdx < flatCells.Count) {
+                Cell c = flatCells[playerIdx];
                 Cell c2 = this.ScanForEmptyCellNearby(this.GetGroundPosPure(c).y - 0.1f, this.GetGroundPosPure(c).y+2, this.GetGroundPosPure(c), 256, true);
                 if (c2 != null) {
                     break;
                 } else {
-                    idxUnsorted++;
+                    playerIdx++;
                 }
             }
-            if (idxUnsorted == unsortedCells.Count) {
-                idxUnsorted = 0;
+            if (playerIdx == flatCells.Count) {
+                playerIdx = 0;
             }
         } else {
-            idxUnsorted = 0;
+            playerIdx = 0;
         }
         //Place the player
-        SetCell((int)unsortedCells[idxUnsorted].GetGroundPos().x, (int)unsortedCells[idxUnsorted].GetGroundPos().z, Cell.eType.Player, true);
+        SetCell((int)flatCells[playerIdx].GetGroundPos().x, (int)flatCells[playerIdx].GetGroundPos().z, Cell.eType.Player, true);
 
         //Place the watchman on the highest flat point of the island
         SetCell(peakX, peakY, Cell.eType.Watchman, true);
@@ -587,7 +587,7 @@ public class IslandGenerator : MonoBehaviour {
         //If the difficulty is high enough, generate a hunter on high ground away from the watchman
         if (difficulty + (seed % 10)*0.01f> HunterThreshold) {
             peakH = -99.9f;
-            Vector2 playerPos = new Vector2(peakX, peakY);
+            Vector2 watchmanPos = new Vector2(peakX, peakY);
             Vector2 scanPos = new Vector2(0, 0);
             for (int x = 0; x < this.size; x++) {
                 for (int y = 0; y < this.size; y++) {
@@ -600,7 +600,7 @@ public class IslandGenerator : MonoBehaviour {
                         // cells keep their raw height, so the hunter goes to the highest ground
                         // away from the watchman. A flat cell the watchman already occupies is
                         // still eligible.
-                        float q = 0.05f * Mathf.Max(0, (400 - (scanPos - playerPos).sqrMagnitude));
+                        float q = 0.05f * Mathf.Max(0, (400 - (scanPos - watchmanPos).sqrMagnitude));
                         h -= q;
                         if (h > peakH) {
                             peakH = h;
@@ -620,32 +620,32 @@ public class IslandGenerator : MonoBehaviour {
             // The start is drawn only from the first Count-10 entries (always the first entry on
             // islands with 10 or fewer flat cells), and the walk wraps to find a Null cell. Once
             // no Null cell is left, no more plants are placed.
-            if (!unsortedCells.Exists(x => x.type == Cell.eType.Null)) {
+            if (!flatCells.Exists(x => x.type == Cell.eType.Null)) {
                 break;
             }
-            int idx = Random.Range(0, Mathf.Max(0, unsortedCells.Count - 10));
-            Cell c = unsortedCells[idx];
+            int idx = Random.Range(0, Mathf.Max(0, flatCells.Count - 10));
+            Cell c = flatCells[idx];
             while (c.type != Cell.eType.Null) {
                 idx++;
-                if(idx >= unsortedCells.Count) {
+                if(idx >= flatCells.Count) {
                     idx = 0;
                 }
-                c = unsortedCells[idx];
+                c = flatCells[idx];
             }
             SetCell(c, Cell.eType.Sapling, true);
         }
         for (int i = 0; i < (numCairns>>2); i++) {
-            if (!unsortedCells.Exists(x => x.type == Cell.eType.Null)) {
+            if (!flatCells.Exists(x => x.type == Cell.eType.Null)) {
                 break;
             }
-            int idx = Random.Range(0, Mathf.Max(0, unsortedCells.Count - 10));
-            Cell c = unsortedCells[idx];
+            int idx = Random.Range(0, Mathf.Max(0, flatCells.Count - 10));
+            Cell c = flatCells[idx];
             while (c.type != Cell.eType.Null) {
                 idx++;
-                if (idx >= unsortedCells.Count) {
+                if (idx >= flatCells.Count) {
                     idx = 0;
                 }
-                c = unsortedCells[idx];
+                c = flatCells[idx];
             }
             SetCell(c, Cell.eType.Tree, true);
         }
@@ -655,7 +655,7 @@ public class IslandGenerator : MonoBehaviour {
             // Mirrors the player start through the island centre, so the obelisk search begins on
             // the far side.
             Vector3 middle = new Vector3(size * 0.5f, 0, size * 0.5f);
-            Vector3 playerPos = new Vector3(unsortedCells[idxUnsorted].GetGroundPos().x, 0, unsortedCells[idxUnsorted].GetGroundPos().z);
+            Vector3 playerPos = new Vector3(flatCells[playerIdx].GetGroundPos().x, 0, flatCells[playerIdx].GetGroundPos().z);
             playerPos -= middle;
             playerPos *= -1f;
             playerPos += middle;
